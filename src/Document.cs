@@ -31,7 +31,7 @@ namespace LANNOTRA
         {
             bool pout = false;
             string _remotePath=remoteConfigPath;
-            string _configPath = Platform.GetAppPath() + @"\auto_Config\";
+            string _configPath = Platform.GetAppPath() + @"\auto_config\";
             string keyPath = @"SOFTWARE\Apps\Dcon_Utility";
 
             if (pout) Console.WriteLine("remote config " + remoteConfigPath);
@@ -839,7 +839,7 @@ namespace LANNOTRA
             short total = 0;
             String english = String.Empty;
             // An empty file name means autoConfig.ini. configCmd must hold TOTAL entries. TOTAL is
-            // parsed as decimal here, so it only matches hex TOTAL values below 10.
+            // parsed as hex, as SaveSlotAutoConfigCmd writes it.
             if (file == string.Empty) file = autoConfigINI;
             INI ini;
             FileInfo f = new FileInfo(autoConfigPath + file);
@@ -852,7 +852,7 @@ namespace LANNOTRA
                 {
                     ID = english;
                     ini.ReadINI("Slot" + slot.ToString(), "TOTAL", "0", ref english);
-                    total = Convert.ToInt16(english);
+                    total = Convert.ToInt16(english, 16);
                     for (int i = 0; i < total; i++)
                     {
                         ini.ReadINI("Slot" + slot.ToString(), "C" + String.Format("{0:X2}", i), "0", ref english);
@@ -1099,6 +1099,7 @@ namespace LANNOTRA
                                 // -1 means no check set a status for this slot, so the slot counts
                                 // as OK.
                                 if (aConfig.SlotStatus == -1) aConfig.SlotStatus = AutoConfig.SLOTOK;
+                                configArr[i] = aConfig;
                                 EventCenter.OnAutoConfig((int)i, aConfig);
                             }
                             catch(Exception exm){Console.WriteLine("OnAutoConfig Exception "+exm.Message);}

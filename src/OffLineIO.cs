@@ -119,9 +119,7 @@ namespace LANNOTRA
                                     string timeoutParam = string.Empty;
                                     string cmdbak = line[1];
 
-                                    // The loop starts at 3, so this check on index 0 is never
-                                    // reached here.
-                                    if (i == 0)
+                                    if (i == 3)
                                     {
                                         if ((id.Substring(0, 4) == "7080") || (id == "87082"))
                                         {
@@ -572,7 +570,7 @@ namespace LANNOTRA
             {
                 useDefaultINI = true;
                 oldPath = Document.remoteConfigPath;
-                oldFile = "R0_" + io.module.ID + ".ini";
+                oldFile = "R0_" + io.module.ID + ".INI";
             }
 
            
@@ -783,8 +781,7 @@ namespace LANNOTRA
 
         /// <summary>
         /// Returns the command with the matching title and its index, or an empty string with index
-        /// -1; if the name is missing, index ends as the list length minus one, not -1, unless the
-        /// list is empty.
+        /// -1.
         /// </summary>
         public static string GetCmd(short slot, string cmdName, ref int index)
         {
@@ -795,6 +792,7 @@ namespace LANNOTRA
                 if (title == cmdName)
                     return AutoConfigCmd[slot][index];
             }
+            index = -1;
             return String.Empty;
         }
 
