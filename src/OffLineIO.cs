@@ -65,6 +65,7 @@ namespace LANNOTRA
 
             CIO IO = new CIO();
             IO.slotLocate = (byte)slot;
+            IO.usePort = port;
             IO.netAddress = 0;
             IO.useInterface = 0;
             IO.useProtocol = 0;
