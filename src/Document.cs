@@ -1164,7 +1164,7 @@ namespace LANNOTRA
                 INI ini = new INI(autoConfigPath + file, false);
                 // Slots with no commands are not written, so any sections already in the file for
                 // those slots stay as they are.
-                for (int j = 0; j < 8; j++)
+                for (int j = 0; j < configArr.Length; j++)
                 {
                     if (configArr[j] != null)
                     {

@@ -27,7 +27,7 @@ namespace Tests
             string saved = Document.autoConfigPath;
             Document.autoConfigPath = Bench.Scratch();
             Module good = new Module("87017", 8), partly = new Module("87017", 8);
-            Backplane.Install(good, partly, new Module("87017Z", 20), null, null, new Module("87017", 8), null, null);
+            Backplane.Install(good, partly, new Module("87017Z", 20), null, null, new Module("87017", 8));
             File.WriteAllText(Document.autoConfigPath + "run.ini", Section(0, "87017", table87017)
                 + Section(1, "87017", "247C9R0821W", "2501080A0021W", "245FF21W") + Section(2, "87017") + Section(3, "87017"));
             Dictionary<int, AutoConfigStruct> results = new Dictionary<int, AutoConfigStruct>();
@@ -37,7 +37,7 @@ namespace Tests
             {
                 Assert.True(Document.LoadAutoConfigCmd("run.ini"));
                 Assert.Equal(new short[] { AutoConfig.SLOTOK, AutoConfig.SLOTCMDFAIL, AutoConfig.SLOTWRONGID, AutoConfig.SLOTLOSTIO,
-                    AutoConfig.SLOTOK, AutoConfig.SLOTEMPTY, AutoConfig.SLOTOK, AutoConfig.SLOTOK }, results.OrderBy(r => r.Key).Select(r => r.Value.SlotStatus));
+                    AutoConfig.SLOTOK, AutoConfig.SLOTEMPTY }, results.OrderBy(r => r.Key).Select(r => r.Value.SlotStatus));
                 Assert.All(results[0].CmdExecuteStatus, s => Assert.Equal(AutoConfig.CMDOK, s));
                 Assert.Equal(8, good.ChannelTypes[7]);
                 Assert.Equal(new[] { AutoConfig.CMDFAILED, AutoConfig.CMDOK, AutoConfig.CMDNORESPONSE }, results[1].CmdExecuteStatus);
