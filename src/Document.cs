@@ -94,6 +94,7 @@ namespace LANNOTRA
             // When the registry value "Path" exists, it replaces the folder chosen above without
             // checking that the folder exists. When the key or its values are missing, defaults
             // are written so the next start finds them.
+            // A missing value also gives its default folder for this run.
             newhcu = hcu.OpenSubKey(keyPath);
             if (newhcu != null)
             {
@@ -105,6 +106,8 @@ namespace LANNOTRA
                     newhcu = hcu.CreateSubKey(keyPath);
                     newhcu.SetValue("Path", _configPath);
                     newhcu.Close();
+                    autoConfigPath = _configPath;
+                    newhcu = hcu.OpenSubKey(keyPath);
 
                 }
                 remoteConfigPath = (string)newhcu.GetValue("Remote");
@@ -115,8 +118,10 @@ namespace LANNOTRA
                     newhcu = hcu.CreateSubKey(keyPath);
                     newhcu.SetValue("Remote", _remotePath);
                     newhcu.Close();
+                    remoteConfigPath = _remotePath;
                 }
                 if (pout) Console.WriteLine("keypath {0}", (string)newhcu.GetValue("Path"));
+                newhcu.Close();
             }
             else
             {
@@ -293,8 +298,8 @@ namespace LANNOTRA
             //search com port
             ini.ReadINI("COM", "port", "1", ref english);
             if (pout) Console.WriteLine("New INI COM Port" + english);
-            // When the saved port is not present, the first listed port is used, so at least one
-            // port must be listed. Its number is parsed from the text after "COM". For example,
+            // When the saved port is not present, the first listed port is used, if there is one.
+            // Its number is parsed from the text after "COM". For example,
             // "COM3" gives 3.
             List<string> validPort=IOAPI.GetPortList();
             if (pout) Console.WriteLine("New INI Port List Count" + validPort.Count.ToString());
@@ -309,7 +314,7 @@ namespace LANNOTRA
                     break;
                 }
             }
-            if (!scanAll) Utility.sOption.portNumber = Convert.ToInt16(validPort[0].Substring(3));
+            if (!scanAll && validPort.Count > 0) Utility.sOption.portNumber = Convert.ToInt16(validPort[0].Substring(3));
             //search start address
             ini.ReadINI("COM", "start", "1", ref english);
             Utility.sOption.startAddress = Convert.ToInt16(english);
@@ -445,8 +450,8 @@ namespace LANNOTRA
                     String sect = "Interface_" + String.Format("{0:00}", i) + "_Device_" + String.Format("{0:000}", j);
                     CIO cio = itf[j];
                     // The name is prefixed with "I-" for protocol 0 and "M-" for any other
-                    // protocol. LoadSearchIOInfo reads the prefixed name back into module.ID
-                    // unchanged.
+                    // protocol. LoadSearchIOInfo takes the prefix off again when it reads the name
+                    // back into module.ID.
                     if (cio.useProtocol == 0)
                         ini.WriteINI(sect, "DeviceName", "I-" + cio.module.ID);
                     else
@@ -547,6 +552,7 @@ namespace LANNOTRA
                     {
                         ini.ReadINI("Interface_" + String.Format("{0:00}", i), "IP", "192.168.0.1", ref english);
                         string ip = english;
+                        IOAPI.InterfaceContainer.Add(new ClientInterface { interfaceType = itfType, IP = ip });
 
                     }
                     // Interface i is expected at index i of the container, because the reads are
@@ -576,7 +582,7 @@ namespace LANNOTRA
                         cio.useParity = parity;
                         cio.useStopBit = stopbit;
                         ini.ReadINI(sect, "DeviceName", "0", ref english);
-                        cio.module.ID = english;
+                        cio.module.ID = english.Substring(2);
                         ini.ReadINI(sect, "Description", "0", ref english);
                         cio.module.ioDescr = english;
                         ini.ReadINI(sect, "IOType", "0", ref english);
@@ -987,6 +993,8 @@ namespace LANNOTRA
                                                     }catch (Exception exm) {
                                                         String svn = "SendCmd Exception " + j.ToString() + "  " + aConfig.DebugCmd[j] + "  "+isMulti+"  "+exm.Message;
                                                         Console.WriteLine(svn);                                                        
+                                                        // A send that failed counts as a port error.
+                                                        SearchResult = 12;
                                                     }
                                                     // The results from the previous pass are kept while
                                                     // a command is being skipped, so DebugRec[j - 1]

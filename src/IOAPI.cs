@@ -182,7 +182,7 @@ namespace LANNOTRA
         public short portIndex;
         public short useProtocol;
         public string IP = String.Empty;
-        public SerialPort _IOPort;
+        public SerialPort _IOPort = new SerialPort();
         public short useChecksum;
         public short useTimeout;
     }

@@ -222,9 +222,10 @@ namespace LANNOTRA
                                     }
                                     catch (Exception)
                                     {                                       
-                                        // The port is closed after an exception but the loop goes
-                                        // on, so later commands are sent on a closed port.
+                                        // The port is closed after an exception and the run
+                                        // ends as failed.
                                         IOAPI.uart_Close(port);
+                                        return SLOTCMDFAIL;
                                     }
                                 }
                             }
@@ -455,6 +456,7 @@ namespace LANNOTRA
                                 IOAPI.uart_Close(port);
                                 io.isOffline = true;
                                 Console.WriteLine("SendCmd Exception " + er.Message);
+                                return OffLineIO.SLOTCMDFAIL;
                             }
                         }
                     }
@@ -508,10 +510,9 @@ namespace LANNOTRA
         /// <returns>convert string</returns>
         private static string AscArr2Str(byte[] b)
         {
-            // Passing b.Length as the character count gives the right length, because each ASCII
-            // byte becomes one UTF-16 character.
+            // Each ASCII byte becomes one UTF-16 character of two bytes.
             return Encoding.Unicode.GetString(
-                Encoding.Convert(Encoding.ASCII, Encoding.Unicode, b), 0, b.Length);
+                Encoding.Convert(Encoding.ASCII, Encoding.Unicode, b));
         }
 
         /// <summary>

@@ -34,6 +34,18 @@ namespace Tests
                 Assert.Equal(123, Utility.sOption.useTimeout);
                 Assert.Equal(Bench.App + @"\auto_config\", Document.autoConfigPath);
                 Assert.True(Directory.Exists(Document.remoteConfigPath));
+
+                // A key whose values are gone gets them back, and this start uses them too.
+                string remote = Document.remoteConfigPath;
+                using (RegistryKey open = Registry.CurrentUser.CreateSubKey(keyPath))
+                {
+                    open.DeleteValue("Path");
+                    open.DeleteValue("Remote");
+                }
+                Document.Init();
+                Assert.Equal(Bench.App + @"\auto_config\", Document.autoConfigPath);
+                Assert.Equal(remote, Document.remoteConfigPath);
+                Assert.Equal(Bench.App + @"\auto_config\", Registry.CurrentUser.OpenSubKey(keyPath).GetValue("Path"));
             }
         }
 
@@ -79,8 +91,9 @@ namespace Tests
             using (new Restore(Bench.App + @"\system\io.ini"))
             {
                 IOAPI.InterfaceContainer.Clear();
+                IOAPI.InterfaceContainer.Add(new ClientInterface { interfaceType = 1, IP = "127.0.0.1" });
                 IOAPI.uart_Create(3, 9600, 8, 1, 2);
-                ClientInterface itf = IOAPI.InterfaceContainer[0];
+                ClientInterface itf = IOAPI.InterfaceContainer[1];
                 itf.useProtocol = 1;
                 itf.useChecksum = 1;
                 itf.useTimeout = 250;
@@ -94,11 +107,13 @@ namespace Tests
                 IOAPI.InterfaceContainer.Clear();
 
                 Assert.True(Document.LoadSearchIOInfo());
-                itf = IOAPI.InterfaceContainer.Single();
+                Assert.Equal("127.0.0.1", IOAPI.InterfaceContainer[0].IP);
+                itf = IOAPI.InterfaceContainer[1];
                 Assert.Equal("COM3 9600 Odd Two", itf._IOPort.PortName + " " + itf._IOPort.BaudRate + " " + itf._IOPort.Parity + " " + itf._IOPort.StopBits);
                 Assert.Equal(new[] { 1, 1, 250 }, new[] { itf.useProtocol, itf.useChecksum, itf.useTimeout }.Select(v => (int)v));
                 CIO back = itf.Single();
-                Assert.Equal("I-7017", back.module.ID);
+                Assert.Equal("7017", back.module.ID);
+                Assert.Equal("I-7017", Bench.Read(Bench.App + @"\system\io.ini", "Interface_01_Device_000", "DeviceName"));
                 Assert.Equal(new[] { 5, 8, 400, 6, 1 }, new[] { back.netAddress, back.module.aiCh, back.useTimeout, back.useBaudrate, back.useParity }.Select(v => (int)v));
                 Assert.Equal("#05", back.module.cmdList.Single().readCmd);
                 Assert.Equal(26, back.module.cmdList.Single().readTypeCode);

@@ -103,6 +103,11 @@ namespace Tests
             Backplane.Install(new Module[1]);
             Assert.Equal(OffLineIO.SLOTLOSTIO, OffLineIO.Config(1, "87017", dir, "S0.INI", 0, ref cnt, ref status));
 
+            // A read command with no stored value after it fails the run.
+            File.WriteAllText(dir + "SR.INI", Section(0, "87017", "245FF21W", "248C021R"));
+            Backplane.Install(new Module("87017", 8));
+            Assert.Equal(OffLineIO.SLOTCMDFAIL, OffLineIO.Config(1, "87017", dir, "SR.INI", 0, ref cnt, ref status));
+
             // A 7080 whose first command has 51 at offset 4 sends four commands only.
             Backplane.Install(new Module("7080", 0));
             Assert.Equal(OffLineIO.SLOTOK, OffLineIO.Config(1, "7080", dir, "S7080.INI", 0, ref cnt, ref status));
@@ -126,6 +131,10 @@ namespace Tests
                 Assert.Equal(10, cnt);
                 Assert.All(status, s => Assert.Equal(OffLineIO.CMDOK, s));
                 Assert.Equal(new[] { 1, 1, 6, 2, 8 }, new[] { remote.Protocol, remote.Address, remote.CC, remote.FF, remote.ChannelTypes.Count });
+
+                int index = 0;
+                OffLineIO.UpdateCmd(io, 0, 0, ref index, "CH7_TYPE", "248C721R");
+                Assert.Equal(OffLineIO.SLOTCMDFAIL, OffLineIO.RemoteConfig(io, 1, ref cnt, ref status));
 
                 io.module.ID = "7018";
                 Assert.Equal(OffLineIO.SLOTWRONGID, OffLineIO.RemoteConfig(io, 1, ref cnt, ref status));
