@@ -424,7 +424,7 @@ namespace LANNOTRA
             // Utility.OSPlatform is used as an index into this table. Indexes 4 to 9 write null.
             String[] OSPlatform = new String[10] {"PC", "WINPAC", "XPE", "CE_XPE", null, null, null, null, null, null};
             INI ini = new INI(searchIOPath, false);
-            ini.WriteINI("System", "Hardware", OSPlatform[(int)Utility.OSPlatform]);
+            ini.WriteINI("System", "Hardware", OSPlatform[Utility.OSPlatform]);
             ini.WriteINI("System", "Utility", Utility.GetVersion());
             ini.WriteINI("System", "Date", DateTime.Now.ToShortDateString());
             int itfCnt = IOAPI.InterfaceContainer.Count;
@@ -890,7 +890,7 @@ namespace LANNOTRA
                     // The slot bus is opened once at 115200 8N1 for all slots and closed after the
                     // loop. When the open does not return 0, nothing is processed and false is
                     // returned.
-                    if (IOAPI.uart_Open(comPort, 115200, (byte)8, (byte)0, (byte)1) == 0)
+                    if (IOAPI.uart_Open(comPort, 115200, 8, 0, 1) == 0)
                     {
                         ini = new INI(autoConfigPath + file, false);
                         for (short i = 0; i < Platform.GetSlotCount(); i++)
@@ -935,8 +935,8 @@ namespace LANNOTRA
                                     aConfig.DebugCmd.Add(dCmd);
                                     aConfig.DebugRec.Add("");
                                     // A slot with a format error marks every command that follows
-                                    // it with status 4, including commands that were valid.
-                                    if (aConfig.SlotStatus == AutoConfig.SLOTCMDFORMATERR) aConfig.CmdExecuteStatus.Add((short)4);
+                                    // it with CMDNOTSUPPORT, including commands that were valid.
+                                    if (aConfig.SlotStatus == AutoConfig.SLOTCMDFORMATERR) aConfig.CmdExecuteStatus.Add(AutoConfig.CMDNOTSUPPORT);
                                     else aConfig.CmdExecuteStatus.Add(AutoConfig.CMDNOEXECUTE);
                                 }
                             }
@@ -962,7 +962,7 @@ namespace LANNOTRA
                                     // index 10, 8N1, address 0 and a 100 ms timeout. Commands are
                                     // sent only if the ID it reports matches the slot's configured
                                     // ID.
-                                    short SearchResult = Protocol.GetModuleName((int)i, ref ccIO);
+                                    short SearchResult = Protocol.GetModuleName(i, ref ccIO);
                                     if (SearchResult == 0)
                                     {
                                         idName = ccIO.module.ID;
@@ -1108,7 +1108,7 @@ namespace LANNOTRA
                                 // as OK.
                                 if (aConfig.SlotStatus == -1) aConfig.SlotStatus = AutoConfig.SLOTOK;
                                 configArr[i] = aConfig;
-                                EventCenter.OnAutoConfig((int)i, aConfig);
+                                EventCenter.OnAutoConfig(i, aConfig);
                             }
                             catch(Exception exm){Console.WriteLine("OnAutoConfig Exception "+exm.Message);}
                         }

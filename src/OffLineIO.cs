@@ -64,7 +64,7 @@ namespace LANNOTRA
                 return SLOTADDRESSERR;                        
 
             CIO IO = new CIO();
-            IO.slotLocate = (byte)slot;
+            IO.slotLocate = slot;
             IO.usePort = port;
             IO.netAddress = 0;
             IO.useInterface = 0;
