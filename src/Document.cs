@@ -42,8 +42,6 @@ namespace LANNOTRA
             RegistryKey newhcu;
             if (pout) Console.WriteLine("bug 2");
 
-            String path = String.Empty;
-            INI ini;
             FileInfo f = new FileInfo(configPath);
             if (pout) Console.WriteLine("configPath " + configPath);
             #region
@@ -64,7 +62,6 @@ namespace LANNOTRA
             if (f.Exists)
             {
                 if (pout) Console.WriteLine("bug 4_1");
-                ini = new INI(configPath, true);
 
                 try
                 {
@@ -139,7 +136,7 @@ namespace LANNOTRA
             try
             {
                 INI ini;
-                FileInfo f = new FileInfo(modulePath + id + ".ini");
+                FileInfo f;
                 if (o.module.moduleType == 1)
                 {
                     // Module type 1 inserts '7' after the first character of the ID. For example,
@@ -261,7 +258,7 @@ namespace LANNOTRA
         public static bool FileExist(String file)
         {
             FileInfo f = new FileInfo(file);
-            return (f.Exists ? true : false);
+            return f.Exists;
         }
 
         public static bool SetAutoConfigPath(String path)
@@ -429,7 +426,6 @@ namespace LANNOTRA
             ini.WriteINI("System", "Date", DateTime.Now.ToShortDateString());
             int itfCnt = IOAPI.InterfaceContainer.Count;
             ini.WriteINI("Driver", "InterfaceCount", itfCnt.ToString());
-            short itfIndex = 0;
             for (int i = 0; i < itfCnt; i++)
             {
                 ClientInterface itf = IOAPI.InterfaceContainer[i];
@@ -514,11 +510,9 @@ namespace LANNOTRA
                 itfCnt = Convert.ToInt32(english);
                 // A missing file or a count of 0 gives false, and nothing is created.
                 if (itfCnt == 0) return false;
-                short itfIndex = 0;
                 for (int i = 0; i < itfCnt; i++)
                 {
                     short comPort = 0;
-                    short comBaud = 0;
                     short itfType = 0;
                     int baudrate = 115200;
                     byte databit = 8;
@@ -644,7 +638,6 @@ namespace LANNOTRA
                             svcCmd.updateInterval = Convert.ToUInt32(english);
                             c.Add(svcCmd);
                         }
-                        int plugin = 0;
                         String pluginStr = sect + "_Config";
                         ini.ReadINI(pluginStr, "TOTAL", "0", ref english);
                         int total=Convert.ToInt32(english);
@@ -676,7 +669,6 @@ namespace LANNOTRA
         public static bool LoadLanguage(String id, String language, ref ArrayList key, ref ArrayList val)
         {
             string english = string.Empty;
-            string language_dft = string.Empty;
             string sLanguagePath = languagePath + @"UI_English.ini";
             string lPath = String.Empty;
             INI ini;
@@ -697,7 +689,6 @@ namespace LANNOTRA
             f = new FileInfo(modulePath + id + ".ini");
             if (f.Exists)
             {
-                INI modIni = new INI(modulePath + id + ".ini", false);
                 INI lanIni = new INI(languagePath + id + ".ini", false);
                 // The keys of the module come from language\<id>.ini as U000 to U(TOTAL-1).
                 // Entries that read "0" are skipped, and each kept key gets its text from the
@@ -779,7 +770,6 @@ namespace LANNOTRA
             }
             INI modIni;
             bool exist = FileUtil.IsFileExist(modulePath + id + ".ini");
-            FileInfo f = new FileInfo(modulePath + id + ".ini");
             if (exist)
             {
                 modIni = new INI(modulePath + id + ".ini", true);
@@ -851,7 +841,6 @@ namespace LANNOTRA
             FileInfo f = new FileInfo(autoConfigPath + file);
             if (f.Exists)
             {
-                AutoConfigStruct aConfig = new AutoConfigStruct();
                 ini = new INI(autoConfigPath + file, false);
                 ini.ReadINI("Slot" + slot.ToString(), "ID", "0", ref english);
                 if (english != "0")
@@ -1146,8 +1135,6 @@ namespace LANNOTRA
                     for (short i = 0; i < Platform.GetSlotCount(); i++)
                     {
                         System.Threading.Thread.Sleep(20);
-                        AutoConfigStruct aConfig = new AutoConfigStruct();
-                        aConfig.SlotStatus = -1;
                         ini.ReadINI("Slot" + i.ToString(), "ID", "0", ref english);
                         if(english!="0")
                             fileComments.Add("Slot"+i.ToString()+"="+english);
@@ -1164,7 +1151,6 @@ namespace LANNOTRA
 
         public static void SaveSlotAutoConfigCmd(String file)
         {
-            int english = 0;
             // An empty file name means autoConfig.ini in the auto-config folder.
             if (file == string.Empty) file = autoConfigINI;
             try

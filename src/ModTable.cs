@@ -43,13 +43,10 @@ namespace LANNOTRA
             string logPath = Document.logPath;
 
             List<string> lines = new List<string>();
-            List<string> data = new List<string>();
 
-
-            List<string> moduleList = new List<string>();
 
             // A module appearing twice in moduleList produces two report rows.
-            moduleList = GetUtilitySupportedModuleList();
+            List<string> moduleList = GetUtilitySupportedModuleList();
 
             List<FileInfo> finfo = LANNOTRA.FileUtil.FileList(logPath);
 

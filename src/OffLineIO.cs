@@ -262,9 +262,8 @@ namespace LANNOTRA
             List<string> strTitle = new List<string>();
             List<string> strAuto = new List<string>();
             LoadAutoConfigInfo(io, strTitle,strAuto);
-            string cmdStr = string.Empty;
             string cmdCountStr = string.Empty;
-            int index = 0; ;
+            int index = 0;
 
             foreach (string title in strTitle)
             {
@@ -275,10 +274,9 @@ namespace LANNOTRA
                 }
                 index++;
             }
-            cmdStr = System.Convert.ToChar(System.Convert.ToInt16(cmdCountStr.Substring(0, 2), 16)).ToString() +
+            return System.Convert.ToChar(System.Convert.ToInt16(cmdCountStr.Substring(0, 2), 16)).ToString() +
                                     string.Format("{0:X2}", io.netAddress) +
                                     cmdCountStr.Substring(2, cmdCountStr.Length - 5);
-            return cmdStr;
         }
 
         /// <summary>
@@ -523,8 +521,7 @@ namespace LANNOTRA
         public static string Arr2Str(byte[] buffer)
         {
             UnicodeEncoding uni = new UnicodeEncoding();
-            string str = uni.GetString(buffer, 0, buffer.Length);
-            return str;
+            return uni.GetString(buffer, 0, buffer.Length);
         }
 
         /// <summary>
@@ -640,16 +637,11 @@ namespace LANNOTRA
                 oldPath = path;
             }
 
-            short cmdErr = 0;
-            string modID = string.Empty;
-            short iport = 0;
-
             AutoConfigCmd[0] = new List<string>();
             AutoConfigTitle[0] = new List<string>();
-            List<string> allINI = new List<string>();
 
             Log TXTINI = new Log(path, file);
-            allINI = TXTINI.ReadAll(-1, ',', 0, false);
+            List<string> allINI = TXTINI.ReadAll(-1, ',', 0, false);
 
             //Read firmware version
             string firmwareVer = TextUtil.GetINI(allINI, "[SYSTEM]", "FIRMWARE", "");    
@@ -804,13 +796,12 @@ namespace LANNOTRA
         public static string UpdateCmd(CIO io, short aa, short slot, ref int index,
             string cmdName, string updateCmd)
         {
-            string s = String.Empty;
-            string buf = GetCmd(slot, cmdName, ref index);
+            GetCmd(slot, cmdName, ref index);
 
             if (index == -1)
             {
                 EventCenter.Raise("Command not find error", cmdName);
-               return s;
+               return String.Empty;
             }
             AutoConfigCmd[slot][index] = updateCmd;
 
@@ -841,8 +832,7 @@ namespace LANNOTRA
             {
                 EventCenter.Raise("Command error", cmdName);
                 
-                int type = 1;
-                EventCenter.ConfigEvent(type, index.ToString() + " :: " + cmdName + 
+                EventCenter.ConfigEvent(1, index.ToString() + " :: " + cmdName + 
                     "[ " + buf + " ]; [ " + cmdBody + " ];", 
                     " (" + Var.ErrorCodeStr[13] + ")");
 
@@ -858,8 +848,7 @@ namespace LANNOTRA
             else
                 s = cmdStr + String.Format("{0:X2}", aa);
 
-            int type1 = 0;
-            EventCenter.ConfigEvent(type1, "Index[" + index.ToString() + "] :: " + cmdName +
+            EventCenter.ConfigEvent(0, "Index[" + index.ToString() + "] :: " + cmdName +
                 "[ " + newCmd + " ]; [ Command Updated OK ];",
                 " (" + Var.ErrorCodeStr[0] + ")");
 
@@ -963,8 +952,7 @@ namespace LANNOTRA
 
             if (slotID[io.slotLocate] != io.module.ID)
             {
-                ret = false;
-                return ret;
+                return false;
             }
 
             try
@@ -1049,11 +1037,9 @@ namespace LANNOTRA
         {
             Log TXTINI = new Log(path, file);
             List<string> res = new List<string>();
-            List<string> allINI = new List<string>();
-            allINI = TXTINI.ReadAll(-1, ',', 0, false);
+            List<string> allINI = TXTINI.ReadAll(-1, ',', 0, false);
             bool ret = false;
 
-            ret = false;
             foreach (string content in allINI)
             {
                 if (ret)
