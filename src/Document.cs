@@ -280,7 +280,7 @@ namespace LANNOTRA
         {
 
             bool pout = false;
-            bool wdg = false;
+            bool baudEnabled = false;
             string english = string.Empty;
 
             if (pout) Console.WriteLine("New INI");
@@ -300,18 +300,18 @@ namespace LANNOTRA
             // "COM3" gives 3.
             List<string> validPort=IOAPI.GetPortList();
             if (pout) Console.WriteLine("New INI Port List Count" + validPort.Count.ToString());
-            bool scanAll = false;
+            bool portFound = false;
             foreach (string s in validPort)
             {
                 if (pout) Console.WriteLine("New INI PortList " + s);
                 if (s == "COM" + english)
                 {
-                    scanAll = true;
+                    portFound = true;
                     Utility.sOption.portNumber = Convert.ToInt16(english);
                     break;
                 }
             }
-            if (!scanAll && validPort.Count > 0) Utility.sOption.portNumber = Convert.ToInt16(validPort[0].Substring(3));
+            if (!portFound && validPort.Count > 0) Utility.sOption.portNumber = Convert.ToInt16(validPort[0].Substring(3));
             //search start address
             ini.ReadINI("COM", "start", "1", ref english);
             Utility.sOption.startAddress = Convert.ToInt16(english);
@@ -338,11 +338,11 @@ namespace LANNOTRA
                 ini.ReadINI("COM", "cc" + String.Format("{0:X}", i), "1", ref english);
                 if (english == "1")
                 {
-                    wdg = true;
+                    baudEnabled = true;
                     Utility.sOption.baudrate.Add(i);
                 }
             }
-            if (!wdg)
+            if (!baudEnabled)
             {
                 Utility.sOption.baudrate.Add(0x0A);
                 Utility.sOption.baudrate.Add(0x06);
@@ -700,7 +700,7 @@ namespace LANNOTRA
                     int total = Convert.ToInt32(english);
                     string item = String.Empty;
                     string ch=string.Empty;
-                    INI noIni = new INI(lPath, false);
+                    INI uiIni = new INI(lPath, false);
                     for (int i = 0; i < total; i++)
                     {
                         lanIni.ReadINI(id, "U" + String.Format("{0:000}", i), "0", ref english);
@@ -708,7 +708,7 @@ namespace LANNOTRA
                         if (item != "0")
                         {
                             key.Add(item);
-                            noIni.ReadINI("LANGUAGE", item, "0", ref ch);
+                            uiIni.ReadINI("LANGUAGE", item, "0", ref ch);
                             val.Add(ch);
                         }
                     }
@@ -777,21 +777,21 @@ namespace LANNOTRA
                 // The SAVED flag in the module file makes later calls skip writing unless needSave
                 // is set.
                 if (!needSave && english == "SAVED")  return true;
-                INI linIni = new INI(languagePath + id + ".ini", false);
-                linIni.WriteINI(id, "TOTAL", key.Count.ToString());
+                INI lanIni = new INI(languagePath + id + ".ini", false);
+                lanIni.WriteINI(id, "TOTAL", key.Count.ToString());
                 for (int i = 0; i < key.Count; i++)
                 {
-                    linIni.WriteINI(id, "U" + String.Format("{0:000}", i), (String)key[i]);
+                    lanIni.WriteINI(id, "U" + String.Format("{0:000}", i), (String)key[i]);
                 }
-                linIni.Save("");
+                lanIni.Save("");
 
                 // key and val must have the same length, because val[i] is read for every key.
-                INI noIni = new INI(languagePath + "UI_" + language + ".ini", false);
+                INI uiIni = new INI(languagePath + "UI_" + language + ".ini", false);
                 for (int i = 0; i < key.Count; i++)
                 {
-                    noIni.WriteINI("LANGUAGE", (String)key[i], (String)val[i]);
+                    uiIni.WriteINI("LANGUAGE", (String)key[i], (String)val[i]);
                 }
-                noIni.Save("");
+                uiIni.Save("");
 
                 modIni.WriteINI(id, "LANGUAGE", "SAVED");
 
@@ -970,18 +970,18 @@ namespace LANNOTRA
                                                 for (int j = 0; j < cmdCnt; j++)
                                                 {
                                                     string tmpRec = String.Empty;
-                                                    short reURC = 0;
+                                                    short iport = 0;
                                                     short response = 0;
                                                     CmdDebug cdb = new CmdDebug("Slot_" + i.ToString() + "_Cmd_" + j.ToString());
                                                     try{
                                                     if (!isMulti)
                                                     {
                                                         Platform.ChangeToSlot((byte)i);                                                        
-                                                        SearchResult = IOAPI.doDCONCmd(ccIO, cdb, ref reURC, aConfig.DebugCmd[j], ref tmpRec, ref response);
+                                                        SearchResult = IOAPI.doDCONCmd(ccIO, cdb, ref iport, aConfig.DebugCmd[j], ref tmpRec, ref response);
                                                     }
                                                     }catch (Exception exm) {
-                                                        String svn = "SendCmd Exception " + j.ToString() + "  " + aConfig.DebugCmd[j] + "  "+isMulti+"  "+exm.Message;
-                                                        Console.WriteLine(svn);                                                        
+                                                        String msg = "SendCmd Exception " + j.ToString() + "  " + aConfig.DebugCmd[j] + "  "+isMulti+"  "+exm.Message;
+                                                        Console.WriteLine(msg);                                                        
                                                         // A send that failed counts as a port error.
                                                         SearchResult = 12;
                                                     }

@@ -14,11 +14,11 @@ namespace LANNOTRA
 
         static List<string> GetUtilitySupportedModuleList()
         {
-            string logPath = Document.modulePath;
+            string modulePath = Document.modulePath;
 
             List<string> moduleList = new List<string>();
 
-            List<FileInfo> finfo = LANNOTRA.FileUtil.FileList(logPath);
+            List<FileInfo> finfo = LANNOTRA.FileUtil.FileList(modulePath);
 
 
             foreach (FileInfo f in finfo)

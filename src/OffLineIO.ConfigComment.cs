@@ -9,16 +9,16 @@ namespace LANNOTRA
     public static List<String> IOConfigComment(int slot, CIO io)
     {
       List<String> contents = new List<string>();
-      String sReceive = io.module.ID;
+      String id = io.module.ID;
       // A single space or "Empty" marks an unused slot; such slots return an empty list, with no
       // header or ID lines.
-      if (sReceive != " " && sReceive != "Empty")
+      if (id != " " && id != "Empty")
       {
         if (io.isRemote) contents.Add("[R" + slot.ToString() + " Configurations]");
         else contents.Add("[Slot" + slot.ToString() + " Configurations]");
 
 
-        contents.Add("ID=" + sReceive);
+        contents.Add("ID=" + id);
         // The firmware value is written as four uppercase hex digits with a trailing h.
         contents.Add("Firmware=" + String.Format("{0:X4}h", Utility.ToFirmware(io.module.Firmware)));
 

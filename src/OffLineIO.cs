@@ -262,21 +262,21 @@ namespace LANNOTRA
             List<string> strTitle = new List<string>();
             List<string> strAuto = new List<string>();
             LoadAutoConfigInfo(io, strTitle,strAuto);
-            string cmdCountStr = string.Empty;
+            string storedCmd = string.Empty;
             int index = 0;
 
             foreach (string title in strTitle)
             {
                 if (title == cmdName)
                 {
-                    cmdCountStr = strAuto[index];
+                    storedCmd = strAuto[index];
                     break;
                 }
                 index++;
             }
-            return System.Convert.ToChar(System.Convert.ToInt16(cmdCountStr.Substring(0, 2), 16)).ToString() +
+            return System.Convert.ToChar(System.Convert.ToInt16(storedCmd.Substring(0, 2), 16)).ToString() +
                                     string.Format("{0:X2}", io.netAddress) +
-                                    cmdCountStr.Substring(2, cmdCountStr.Length - 5);
+                                    storedCmd.Substring(2, storedCmd.Length - 5);
         }
 
         /// <summary>
@@ -1013,10 +1013,10 @@ namespace LANNOTRA
                 saveCnt.Add("TOTAL=" + String.Format("{0:X}", AutoConfigCmd[io.slotLocate].Count));
 
                 int j = 0;
-                foreach (string title in AutoConfigCmd[io.slotLocate])
+                foreach (string cmd in AutoConfigCmd[io.slotLocate])
                 {
                     // Command keys are numbered in two hex digits, e.g. the 11th is "C0A".
-                    saveCnt.Add(String.Format("C{0:X2}={1}", j, title));
+                    saveCnt.Add(String.Format("C{0:X2}={1}", j, cmd));
                     j++;
                 }
                 TXTINI.Overwrite(saveCnt);
