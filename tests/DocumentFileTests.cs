@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class FileJobsTests
+    public class DocumentFileTests
     {
         [Fact]
         public void AutoConfigFolderIsKeptInConfigIni()
